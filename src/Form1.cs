@@ -635,9 +635,11 @@ namespace TouchWatch2
                 {
                     // it doesnt matter that this try-catch is here
                 }
-                // hdcDest stays acquired for the life of gxBuffer. The IImage draws in OnPaint
-                // write through it into the same back buffer that gxBuffer draws on.
+                // hdcDest is released at once, since gxBuffer refuses to draw while it is out. It
+                // stays usable for the IImage draws in OnPaint, which write through it into the
+                // same back buffer that gxBuffer draws on.
                 hdcDest = gxBuffer.GetHdc();
+                gxBuffer.ReleaseHdc(hdcDest);
 
                 // Each of the six rows gets a whole number of pixels: a height of 268 gives 44,
                 // leaving 4 px unused at the bottom.
@@ -2733,7 +2735,10 @@ namespace TouchWatch2
         private void Form1_Load(object sender, EventArgs e)
         {
             this.Text = applicationName;
+            // Load can come before the first Resize, and loadSettings needs AppPath from InitApp.
+            InitApp();
             loadSettings();
+            S2U_addException();
 
             // initialize timer-thread
             timerThread = new Thread(new ThreadStart(timer_Thread));
@@ -2758,6 +2763,8 @@ namespace TouchWatch2
 
         private void Form1_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
+            // Application.Exit in exitApp can raise Closing again, so it is handled only once.
+            this.Closing -= new System.ComponentModel.CancelEventHandler(this.Form1_Closing);
             exitApp();
         }
 
