@@ -83,6 +83,21 @@ static class App
         return condition();
     }
 
+    /// <summary>
+    /// Waits for the alarm thread that came after previous to be started and to end; null if
+    /// none did in time.
+    /// </summary>
+    public static Thread AlarmEnded(Form1 form, Thread previous = null)
+    {
+        Thread alarm = null;
+        WaitFor(() =>
+        {
+            alarm = (Thread)Field(form, "elapsedThread");
+            return alarm != null && alarm != previous && alarm.ThreadState != System.Threading.ThreadState.Unstarted;
+        });
+        return alarm != null && alarm != previous && alarm.Join(5000) ? alarm : null;
+    }
+
     public static object Field(object target, string name)
     {
         return target.GetType().GetField(name, Members).GetValue(target);
@@ -354,8 +369,9 @@ public abstract class FormTest : IDisposable
                 App.Clock(form, i).Reset();
             }
             App.Call(form, "stopElapsed", -1);
+            App.Pump(250);
             Thread alarm = (Thread)App.Field(form, "elapsedThread");
-            if (alarm != null)
+            if (alarm != null && alarm.ThreadState != System.Threading.ThreadState.Unstarted)
             {
                 alarm.Join(5000);
             }

@@ -137,8 +137,7 @@ public class JobTests : FormTest
         string device = App.Stderr(() =>
         {
             App.Tap(form, RightOfIcon, App.Row(form, 1));
-            Assert.True(App.WaitFor(() => App.Field(form, "elapsedThread") != null));
-            ((Thread)App.Field(form, "elapsedThread")).Join(3000);
+            Assert.NotNull(App.AlarmEnded(form));
             App.Pump(1200);
         });
 
