@@ -352,6 +352,13 @@ public abstract class FormTest : IDisposable
 {
     protected Form1 form;
 
+    protected FormTest()
+    {
+        // The first call to App moves the machine registry off /etc/mono/registry, which Mono
+        // fixes at the first use of any key.
+        App.ClearSettings();
+    }
+
     protected Form1 Open(params object[] preset)
     {
         App.ClearSettings();
