@@ -359,6 +359,17 @@ public abstract class FormTest : IDisposable
         App.ClearSettings();
     }
 
+    /// <summary>On a main-screen row: right of the icon, and inside the icon column.</summary>
+    protected int RightOfIcon
+    {
+        get { return App.Int(form, "imageWidth") + 20; }
+    }
+
+    protected int IconColumn
+    {
+        get { return App.Int(form, "imageWidth") / 2; }
+    }
+
     protected Form1 Open(params object[] preset)
     {
         App.ClearSettings();

@@ -21,16 +21,6 @@ public class JobTests : FormTest
         return new Rectangle(0, row * h + h / 2 + 2, App.Int(form, "clientWidth"), h / 2 - 2);
     }
 
-    int RightOfIcon
-    {
-        get { return App.Int(form, "imageWidth") + 20; }
-    }
-
-    int IconColumn
-    {
-        get { return App.Int(form, "imageWidth") / 2; }
-    }
-
     [Fact]
     public void Start_shows_six_rows_and_writes_every_default()
     {

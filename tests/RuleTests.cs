@@ -10,16 +10,6 @@ using Xunit;
 /// <summary>The rules, branches and error paths that the jobs rest on.</summary>
 public class RuleTests : FormTest
 {
-    int RightOfIcon
-    {
-        get { return App.Int(form, "imageWidth") + 20; }
-    }
-
-    int IconColumn
-    {
-        get { return App.Int(form, "imageWidth") / 2; }
-    }
-
     string Control(string name)
     {
         return App.Field(form, name).ToString();
