@@ -103,11 +103,6 @@ static class App
         return target.GetType().GetField(name, Members).GetValue(target);
     }
 
-    public static void SetField(object target, string name, object value)
-    {
-        target.GetType().GetField(name, Members).SetValue(target, value);
-    }
-
     public static object Call(object target, string name, params object[] args)
     {
         try
