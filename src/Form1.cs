@@ -46,6 +46,7 @@ namespace TouchWatch2
 
         private Font generalFont = new Font(FontFamily.GenericSansSerif, 10, FontStyle.Regular);
         private Font smallFont = new Font(FontFamily.GenericSansSerif, 6, FontStyle.Regular);
+        private Font footerFont = new Font(FontFamily.GenericSansSerif, 7, FontStyle.Regular);
 
         private int settingsLayoutFactorX = 8;
         private int settingsLayoutFactorY = 12;
@@ -616,8 +617,17 @@ namespace TouchWatch2
                 // set double buffer
                 try
                 {
+                    gxBuffer.ReleaseHdc(hdcDest);
+                }
+                catch
+                {
+                    // it doesnt matter that this try-catch is here
+                }
+                try
+                {
                     // The first call has no buffer yet; the exception from that is ignored on
-                    // purpose.
+                    // purpose. The old Graphics goes before the bitmap it draws on.
+                    gxBuffer.Dispose();
                     backBuffer.Dispose();
                 }
                 catch
@@ -627,14 +637,6 @@ namespace TouchWatch2
 
                 backBuffer = new Bitmap(clientWidth, clientHeight);
                 gxBuffer = Graphics.FromImage(backBuffer);
-                try
-                {
-                    gxBuffer.ReleaseHdc(hdcDest);
-                }
-                catch
-                {
-                    // it doesnt matter that this try-catch is here
-                }
                 // hdcDest is released at once, since gxBuffer refuses to draw while it is out. It
                 // stays usable for the IImage draws in OnPaint, which write through it into the
                 // same back buffer that gxBuffer draws on.
@@ -1263,13 +1265,13 @@ namespace TouchWatch2
                 // The footer lines sit at 18/20 and 19/20 of the client height.
                 gxBuffer.DrawString(
                 applicationName + " " + applicationVersion + " - © 2008-2010 Sample Author",
-                    new Font(FontFamily.GenericSansSerif, 7, FontStyle.Regular), itemFontBrush,
+                    footerFont, itemFontBrush,
                     3, clientHeight / 20 * 18,
                     stringFormat);
 
                 gxBuffer.DrawString(
                     lang.GetString("visit", culture) + " http://touchwatch.example",
-                        new Font(FontFamily.GenericSansSerif, 7, FontStyle.Regular), itemFontBrush,
+                        footerFont, itemFontBrush,
                         3, clientHeight / 20 * 19,
                         stringFormat);
             }
@@ -1338,13 +1340,21 @@ namespace TouchWatch2
         }
 
         /// <summary>
-        /// Runs on a thread-pool thread when the one-shot gesture timer fires. If the stylus or a
-        /// key is still down, the press becomes a hold. In the Settings view the timer re-arms 50
-        /// ms sooner each time: 400, 350, ... down to 50 ms. This repeats the held button faster
-        /// and faster. In other views it does not re-arm, so a hold acts once.
+        /// The one-shot gesture timer fires on a thread-pool thread and is passed on to the UI
+        /// thread. If the stylus or a key is still down there, the press becomes a hold. In the
+        /// Settings view the timer re-arms 50 ms sooner each time: 400, 350, ... down to 50 ms.
+        /// This repeats the held button faster and faster. In other views it does not re-arm, so
+        /// a hold acts once.
         /// </summary>
         private void gestureTimer_Tick(object state)
         {
+            // A hold can open dialogs and change the menu, which only the UI thread may do.
+            if (this.InvokeRequired)
+            {
+                this.BeginInvoke(gestureTimerDelegate, state);
+                return;
+            }
+
             if (stylusIsDown)
             {
                 stylusIsHold = true;
@@ -1603,7 +1613,7 @@ namespace TouchWatch2
 
         /// <summary>
         /// Any key release ends a hold and restores the initial hold delay, even for keys that were
-        /// not forwarded.
+        /// not forwarded. The dialogs call it as they open, since they take the release.
         /// </summary>
         private void Form1_KeyUp(object sender, KeyEventArgs e)
         {
@@ -2105,7 +2115,8 @@ namespace TouchWatch2
 
         /// <summary>
         /// The picked file is opened and played at once as a preview. An empty path means the
-        /// dialog was cancelled and nothing changes.
+        /// dialog was cancelled and nothing changes. The old handle is closed first; a file that
+        /// fails to open then leaves no handle, as at start-up, rather than the closed one.
         /// </summary>
         private void setSoundClick1()
         {
@@ -2114,6 +2125,8 @@ namespace TouchWatch2
             {
                 soundLocationClick = tmpPath;
 
+                SndClose(hSoundClick);
+                hSoundClick = IntPtr.Zero;
                 SndOpen(tmpPath, ref hSoundClick);
                 SndPlayAsync(hSoundClick, 0);
             }
@@ -2125,6 +2138,8 @@ namespace TouchWatch2
             {
                 soundLocationClick2 = tmpPath;
 
+                SndClose(hSoundClick2);
+                hSoundClick2 = IntPtr.Zero;
                 SndOpen(tmpPath, ref hSoundClick2);
                 SndPlayAsync(hSoundClick2, 0);
             }
@@ -2136,6 +2151,8 @@ namespace TouchWatch2
             {
                 soundLocationElapsed = tmpPath;
 
+                SndClose(hSoundElapsed);
+                hSoundElapsed = IntPtr.Zero;
                 SndOpen(tmpPath, ref hSoundElapsed);
                 SndPlayAsync(hSoundElapsed, 0);
             }
@@ -2158,6 +2175,8 @@ namespace TouchWatch2
             }
             ofd.Filter = "WAV files (*.wav)|*.wav";
             ofd.FilterIndex = 0;
+            // The dialog takes the release, so the press ends here or the hold would reopen it.
+            Form1_KeyUp(this, new KeyEventArgs(Keys.None));
             if (ofd.ShowDialog() == DialogResult.OK)
             {
                 lastOpenSoundPath = Path.GetDirectoryName(ofd.FileName);
@@ -2186,6 +2205,8 @@ namespace TouchWatch2
             }
             ofd.Filter = "PNG files (*.png)|*.png";
             ofd.FilterIndex = 0;
+            // The dialog takes the release, so the press ends here or the hold would reopen it.
+            Form1_KeyUp(this, new KeyEventArgs(Keys.None));
             if (ofd.ShowDialog() == DialogResult.OK)
             {
                 lastOpenIconPath = Path.GetDirectoryName(ofd.FileName);
@@ -2566,9 +2587,7 @@ namespace TouchWatch2
         /// </summary>
         private RegistryKey getRegKey()
         {
-            RegistryKey regkey = Registry.LocalMachine.CreateSubKey("Software");
-            regkey = regkey.CreateSubKey(@"M_G");
-            regkey = regkey.CreateSubKey(applicationName);
+            RegistryKey regkey = Registry.LocalMachine.CreateSubKey(@"Software\M_G\" + applicationName);
             regkey.SetValue(
                 "CurrentVersion",
                 applicationVersion);
@@ -2850,6 +2869,8 @@ namespace TouchWatch2
 
             mEdit.Milliseconds = timers[selectedItem].SetTime;
 
+            // The dialog takes the release, so the press ends here or the hold would reopen it.
+            Form1_KeyUp(this, new KeyEventArgs(Keys.None));
             mEdit.ShowDialog();
 
             timers[selectedItem].SetTime = mEdit.Milliseconds;
@@ -2869,6 +2890,8 @@ namespace TouchWatch2
 
             mEdit.TimerName = timers[selectedItem].Name;
 
+            // The dialog takes the release, so the press ends here or the hold would reopen it.
+            Form1_KeyUp(this, new KeyEventArgs(Keys.None));
             mEdit.ShowDialog();
 
             timers[selectedItem].Name = mEdit.TimerName;

@@ -218,13 +218,18 @@ static class App
         timer.Interval = wait;
         timer.Tick += delegate
         {
+            // The last one opened is on top, and the only one that can close now.
+            Form top = null;
             foreach (Form open in Application.OpenForms)
             {
                 if (open.Modal)
                 {
-                    answer(open);
-                    return;
+                    top = open;
                 }
+            }
+            if (top != null)
+            {
+                answer(top);
             }
         };
         timer.Start();

@@ -187,6 +187,22 @@ public class JobTests : FormTest
         }
         Assert.Equal("Tea", App.Slot(form, 2, "Name"));
 
+        // A hold fires on a pool thread, yet the dialog it opens belongs to the UI thread. The
+        // dialog takes the release, and the hold must not open it again.
+        int dialogs = 0;
+        int offThread = 0;
+        using (App.Answer(dialog =>
+        {
+            dialogs++;
+            offThread += dialog.InvokeRequired ? 1 : 0;
+            dialog.Close();
+        }))
+        {
+            App.Hold(form, 5, sy, 1500);
+        }
+        Assert.Equal(1, dialogs);
+        Assert.Equal(0, offThread);
+
         using (App.Answer(picker => App.Pick(picker, icon), 1500))
         {
             App.Tap(form, sx * 4, sy * 3 + 5);
@@ -277,6 +293,18 @@ public class JobTests : FormTest
         App.Key(form, Keys.Down);
         App.Key(form, Keys.Enter);
         Assert.False((bool)App.Field(form, "responseSoundEnabled"));
+
+        // Enter on a sound row opens one picker, which takes the key's release.
+        for (int i = 0; i < 5; i++)
+        {
+            App.Key(form, Keys.Down);
+        }
+        int pickers = 0;
+        using (App.Answer(picker => { pickers++; picker.Close(); }, 1500))
+        {
+            App.Key(form, Keys.Enter);
+        }
+        Assert.Equal(1, pickers);
     }
 
     [Fact]
