@@ -192,8 +192,8 @@ namespace TouchWatch2
             '8', '9', 'A', 'B', 'C', 'D', 'E', 'F'};
 
         private List<IImage> imageItem = new System.Collections.Generic.List<IImage>();
-        private IImage imageClock;
         private IImage imageTimer;
+        private IImage imageStopwatch;
         private IImage imageAdd;
         private IImage imageUp;
         private IImage imageDown;
@@ -659,8 +659,8 @@ namespace TouchWatch2
                 }
                 try
                 {
-                    Marshal.ReleaseComObject(imageClock);
                     Marshal.ReleaseComObject(imageTimer);
+                    Marshal.ReleaseComObject(imageStopwatch);
                     Marshal.ReleaseComObject(imageAdd);
                     Marshal.ReleaseComObject(imageUp);
                     Marshal.ReleaseComObject(imageDown);
@@ -685,12 +685,10 @@ namespace TouchWatch2
 
                 pImgFactory.CreateImageFromFile(AppPath + "\\icons\\timer.png", out iImage);
                 pImgFactory.CreateBitmapFromImage(iImage, (uint)itemHeight, (uint)itemHeight, PixelFormatID.PixelFormat32bppARGB, InterpolationHint.InterpolationHintAveraging, out iBmp);
-                // imageClock holds timer.png and imageTimer holds stopwatch.png. OnPaint pairs
-                // them by file, not by field name.
-                imageClock = (IImage)iBmp;
+                imageTimer = (IImage)iBmp;
                 pImgFactory.CreateImageFromFile(AppPath + "\\icons\\stopwatch.png", out iImage);
                 pImgFactory.CreateBitmapFromImage(iImage, (uint)itemHeight, (uint)itemHeight, PixelFormatID.PixelFormat32bppARGB, InterpolationHint.InterpolationHintAveraging, out iBmp);
-                imageTimer = (IImage)iBmp;
+                imageStopwatch = (IImage)iBmp;
 
                 imageItem.Clear();
                 // Exactly one entry per timer is added, null when the icon cannot be loaded. This
@@ -809,11 +807,11 @@ namespace TouchWatch2
                         }
                         else if (timers[i].Mode == Timermode.Stopwatch)
                         {
-                            imageTimer.Draw(hdcDest, ref rectRes, IntPtr.Zero);
+                            imageStopwatch.Draw(hdcDest, ref rectRes, IntPtr.Zero);
                         }
                         else
                         {
-                            imageClock.Draw(hdcDest, ref rectRes, IntPtr.Zero);
+                            imageTimer.Draw(hdcDest, ref rectRes, IntPtr.Zero);
                         }
 
                         // In portrait the name is right-aligned against the edge; in landscape it
@@ -943,7 +941,7 @@ namespace TouchWatch2
                 Rectangle rectRes = new Rectangle(
                     spaceX * offsetX_TimermodeTimer - imageWidth / 2, spaceY * offsetY_TimermodeTimer,
                     spaceX * offsetX_TimermodeTimer - imageWidth / 2 + itemHeight, spaceY * offsetY_TimermodeTimer + itemHeight);
-                imageClock.Draw(hdcDest, ref rectRes, IntPtr.Zero);
+                imageTimer.Draw(hdcDest, ref rectRes, IntPtr.Zero);
 
                 //Icon
                 gxBuffer.DrawString(
@@ -981,7 +979,7 @@ namespace TouchWatch2
                 rectRes = new Rectangle(
                     spaceX * offsetX_TimermodeStopwatch - imageWidth / 2, spaceY * offsetY_TimermodeStopwatch,
                     spaceX * offsetX_TimermodeStopwatch - imageWidth / 2 + itemHeight, spaceY * offsetY_TimermodeStopwatch + itemHeight);
-                imageTimer.Draw(hdcDest, ref rectRes, IntPtr.Zero);
+                imageStopwatch.Draw(hdcDest, ref rectRes, IntPtr.Zero);
 
                 String sTime = string.Empty;
 
