@@ -2363,20 +2363,20 @@ namespace TouchWatch2
             VibrateStop();
         }
         /// <summary>
-        /// Formats a signed millisecond count. Despite its name, days holds whole hours (seconds /
-        /// 3600), and m holds the minutes left over after those hours. Integer division truncates
-        /// toward zero, so for a negative input every part comes out zero or negative. Stopwatch
-        /// example: 3723456 ms gives 1 h, 2 min, 3 s and 456 ms, shown as "01:02:03:45". Timer
-        /// example: -61500 ms gives hours 0, minutes -1 and seconds -1, shown as "-00:01:01".
+        /// Formats a signed millisecond count; m holds the minutes left over after the whole hours.
+        /// Integer division truncates toward zero, so for a negative input every part comes out
+        /// zero or negative. Stopwatch example: 3723456 ms gives 1 h, 2 min, 3 s and 456 ms, shown
+        /// as "01:02:03:45". Timer example: -61500 ms gives hours 0, minutes -1 and seconds -1,
+        /// shown as "-00:01:01".
         /// </summary>
         private String Milliseconds2TimeString(long milliseconds, Timermode mode)
         {
-            long days, h, m;
+            long hours, m;
             long seconds = milliseconds / 1000;
-            days = (int)(seconds / 3600);
-            m = (int)(seconds / 60 - days * 60);
-            seconds = (int)(seconds % 60);
-            long ms = (int)(milliseconds - days * 3600 * 1000 - m * 60 * 1000 - seconds * 1000);
+            hours = (int)(seconds / 3600);
+            m = (int)(seconds / 60 - hours * 60);
+            seconds = seconds % 60;
+            long ms = (int)(milliseconds - hours * 3600 * 1000 - m * 60 * 1000 - seconds * 1000);
 
             if (seconds == 60)
             {
@@ -2387,7 +2387,7 @@ namespace TouchWatch2
             if (m == 60)
             {
                 m = 0;
-                days++;
+                hours++;
             }
 
             if (mode == Timermode.Stopwatch)
@@ -2401,7 +2401,7 @@ namespace TouchWatch2
                     tmp = tmp.Substring(0, 2);
                 }
 
-                return string.Format("{0:00}:{1:00}:{2:00}:{3}", days, m, seconds, tmp);
+                return string.Format("{0:00}:{1:00}:{2:00}:{3}", hours, m, seconds, tmp);
             }
             else
             {
@@ -2411,7 +2411,7 @@ namespace TouchWatch2
                 string vzSign = string.Empty;
                 string strSeconds = seconds.ToString().PadLeft(2, '0');
                 string strMinutes = m.ToString().PadLeft(2, '0');
-                string strHours = days.ToString().PadLeft(2, '0');
+                string strHours = hours.ToString().PadLeft(2, '0');
 
                 if (strSeconds.Substring(0, 1) == "-")
                 {
