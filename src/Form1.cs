@@ -1472,19 +1472,19 @@ namespace TouchWatch2
                     }
                     else if (e.KeyChar == Convert.ToChar(Keys.Down))
                     {
-                        currentControl_Settings = (mForm_Settings)currentControl_Settings + 1;
+                        currentControl_Settings = currentControl_Settings + 1;
                     }
                     else if (e.KeyChar == Convert.ToChar(Keys.Up))
                     {
-                        currentControl_Settings = (mForm_Settings)currentControl_Settings - 1;
+                        currentControl_Settings = currentControl_Settings - 1;
                     }
                     else if (e.KeyChar == Convert.ToChar(Keys.Left))
                     {
-                        currentControl_Settings = (mForm_Settings)currentControl_Settings - 1;
+                        currentControl_Settings = currentControl_Settings - 1;
                     }
                     else if (e.KeyChar == Convert.ToChar(Keys.Right))
                     {
-                        currentControl_Settings = (mForm_Settings)currentControl_Settings + 1;
+                        currentControl_Settings = currentControl_Settings + 1;
                     }
 
                     // Settings controls cycle through TimermodeTimer to TimeSecondsSub, skipping
@@ -1552,29 +1552,29 @@ namespace TouchWatch2
                     }
                     else if (e.KeyChar == Convert.ToChar(Keys.Down))
                     {
-                        currentControl_GlobalSettings = (mForm_GlobalSettings)((int)currentControl_GlobalSettings + 1);
+                        currentControl_GlobalSettings = currentControl_GlobalSettings + 1;
                     }
                     else if (e.KeyChar == Convert.ToChar(Keys.Up))
                     {
-                        currentControl_GlobalSettings = (mForm_GlobalSettings)((int)currentControl_GlobalSettings - 1);
+                        currentControl_GlobalSettings = currentControl_GlobalSettings - 1;
                     }
                     else if (e.KeyChar == Convert.ToChar(Keys.Left))
                     {
-                        currentControl_GlobalSettings = (mForm_GlobalSettings)((int)currentControl_GlobalSettings - 1);
+                        currentControl_GlobalSettings = currentControl_GlobalSettings - 1;
                     }
                     else if (e.KeyChar == Convert.ToChar(Keys.Right))
                     {
-                        currentControl_GlobalSettings = (mForm_GlobalSettings)((int)currentControl_GlobalSettings + 1);
+                        currentControl_GlobalSettings = currentControl_GlobalSettings + 1;
                     }
 
 
-                    // 8 is the value of SoundElapsed, the last entry, so adding an entry after it
-                    // needs this bound raised.
-                    if ((int)currentControl_GlobalSettings > 8)
+                    // Global settings controls cycle through SoundNotification to SoundElapsed,
+                    // skipping Nothing.
+                    if (currentControl_GlobalSettings > mForm_GlobalSettings.SoundElapsed)
                     {
                         currentControl_GlobalSettings = mForm_GlobalSettings.SoundNotification;
                     }
-                    else if ((int)currentControl_GlobalSettings <= (int)mForm_GlobalSettings.Nothing)
+                    else if (currentControl_GlobalSettings <= mForm_GlobalSettings.Nothing)
                     {
                         currentControl_GlobalSettings = mForm_GlobalSettings.SoundElapsed;
                     }
