@@ -127,7 +127,7 @@ namespace TouchWatch2
         private int gestureMinDiffY = 50;
         private int gestureHoldTimeDiffInit = 400;
         private int gestureHoldTimeDiff = 400;
-        private int gestureHoldTimeDiff2 = 50;
+        private int gestureHoldTimeStep = 50;
 
         private enum Gesture
         {
@@ -181,7 +181,7 @@ namespace TouchWatch2
 
         private Bitmap backBuffer;
         private Graphics gxBuffer;
-        private IntPtr hdc;
+        private IntPtr hWnd;
         private IntPtr hdcDest;
         private int clientWidth;
         private int clientHeight;
@@ -482,7 +482,7 @@ namespace TouchWatch2
         private void HideApp()
         {
             int SW_MINIMIZE = 6;
-            ShowWindow(hdc, SW_MINIMIZE);
+            ShowWindow(hWnd, SW_MINIMIZE);
         }
 
         /// <summary>
@@ -495,11 +495,11 @@ namespace TouchWatch2
 
         private void timer_Thread()
         {
-            int tmpWarn = 0;
+            int activeTimers = 0;
 
             while (true)
             {
-                tmpWarn = 0;
+                activeTimers = 0;
                 for (int i = 0; i < numItems; i++)
                 {
                     // The alarm fires once at most 1500 ms remain, rather than at zero. Because
@@ -525,11 +525,11 @@ namespace TouchWatch2
                     // still flagged. Either keeps the device awake and the screen redrawing.
                     if (timers[i].Stopwatch.IsRunning || timers[i].Elapsed)
                     {
-                        tmpWarn++;
+                        activeTimers++;
                     }
                 }
 
-                if (tmpWarn > 0)
+                if (activeTimers > 0)
                 {
                     // Resetting the idle timer once per loop (every second) keeps the device from
                     // suspending while a timer runs.
@@ -585,7 +585,7 @@ namespace TouchWatch2
             {
                 // save some program start variables
                 AppPath = Path.GetDirectoryName(base.GetType().Assembly.GetModules()[0].FullyQualifiedName);
-                hdc = this.Handle;
+                hWnd = this.Handle;
 
                 // set size of client window and form
                 clientWidth = Screen.PrimaryScreen.WorkingArea.Width;
@@ -849,14 +849,14 @@ namespace TouchWatch2
 
                         SizeF sizeText = gxBuffer.MeasureString(sTime, itemFont);
                         int wTextWidth = (int)sizeText.Width;
-                        Brush tmpColor;
+                        Brush tmpBrush;
                         if (timers[i].Stopwatch.IsRunning)
                         {
-                            tmpColor = itemFontBrush;
+                            tmpBrush = itemFontBrush;
                         }
                         else
                         {
-                            tmpColor = itemFontDisabledBrush;
+                            tmpBrush = itemFontDisabledBrush;
                         }
 
                         // A countdown past zero is drawn in the elapsed colour, whether it is
@@ -876,7 +876,7 @@ namespace TouchWatch2
                             gxBuffer.DrawString(
                             sTime,
                             itemFont,
-                            tmpColor,
+                            tmpBrush,
                             clientWidth - wTextWidth - itemTextSpaceX,
                             (i * itemHeight) + (itemHeight - gxBuffer.MeasureString(sTime, itemFont).Height / 2) + 3,
                             stringFormat);
@@ -1359,9 +1359,9 @@ namespace TouchWatch2
 
                 if (currentForm == mForm.Settings)
                 {
-                    if (gestureHoldTimeDiff > gestureHoldTimeDiff2)
+                    if (gestureHoldTimeDiff > gestureHoldTimeStep)
                     {
-                        gestureHoldTimeDiff -= gestureHoldTimeDiff2;
+                        gestureHoldTimeDiff -= gestureHoldTimeStep;
                     }
 
                     gestureTimer.Change(gestureHoldTimeDiff, -1);
@@ -1439,7 +1439,7 @@ namespace TouchWatch2
                     {
                         if (currentControl_Settings == mForm_Settings.TimermodeTimer)
                         {
-                            setTimemodeTimer();
+                            setTimermodeTimer();
                         }
                         else if (currentControl_Settings == mForm_Settings.TimermodeStopwatch)
                         {
@@ -1842,7 +1842,7 @@ namespace TouchWatch2
                 if (mx >= spaceX * offsetX_TimermodeTimer - imageWidth / 2 && my >= spaceY * offsetY_TimermodeTimer &&
                      mx <= spaceX * offsetX_TimermodeTimer - imageWidth / 2 + itemHeight && my <= spaceY * offsetY_TimermodeTimer + itemHeight)
                 {
-                    setTimemodeTimer();
+                    setTimermodeTimer();
                 }
                     // Timermode Icon
                 else if (mx >= spaceX * offsetX_TimermodeIcon - imageWidth / 2 && my >= spaceY * offsetY_TimermodeIcon &&
@@ -1978,7 +1978,7 @@ namespace TouchWatch2
         /// Keeps the existing SetTime, so switching back from stopwatch to countdown starts from 0.
         /// The name is replaced by the localised default each time.
         /// </summary>
-        private void setTimemodeTimer()
+        private void setTimermodeTimer()
         {
             playClick1();
 
