@@ -490,7 +490,7 @@ namespace TouchWatch2
         /// </summary>
         private void ShowApp()
         {
-            System.Diagnostics.Process.Start(Assembly.GetExecutingAssembly().GetName().CodeBase.ToString(), "");
+            System.Diagnostics.Process.Start(Assembly.GetExecutingAssembly().GetName().CodeBase, "");
         }
 
         private void timer_Thread()
@@ -2682,13 +2682,12 @@ namespace TouchWatch2
 
             // The default language is the two-letter code of the device culture. If no resources
             // exist for it, the message below is shown and en-US is used and saved.
-            String tmpC1 = CultureInfo.CurrentCulture.Name.Substring(0, 2);
-            language = (string)regkey.GetValue("Language", tmpC1);
+            language = (string)regkey.GetValue("Language", CultureInfo.CurrentCulture.Name.Substring(0, 2));
             culture = CultureInfo.CreateSpecificCulture(language);
 
             try
             {
-                String test = lang.GetString("settings", culture);
+                lang.GetString("settings", culture);
             }
             catch (MissingManifestResourceException)
             {
