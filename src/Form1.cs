@@ -1703,7 +1703,7 @@ namespace TouchWatch2
 
         /// <summary>
         /// Handles a tap or hold at (mx, my) for the current view. Hold is true for repeats coming
-        /// from the gesture timer, which run off the UI thread.
+        /// from the gesture timer.
         /// </summary>
         private void recognizeClick(int mx, int my, bool hold)
         {
